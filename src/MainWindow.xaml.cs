@@ -389,6 +389,7 @@ namespace GMap_WPF_Test
                     }
                     m_bitmap = new BitmapImage();
                     m_bitmap.BeginInit();
+                    m_bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     m_bitmap.UriSource = new Uri(ofd.FileName);
                     m_bitmap.EndInit();
                 }
