@@ -86,21 +86,19 @@ namespace GMap_WPF_Test
 
         private void gMap1_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // IsChecked is bool?, so "== true" already excludes null; the second test adds
-            // nothing.
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
                 if (e.LeftButton == MouseButtonState.Pressed)
                     this.StartPos = gMap1.FromLocalToLatLng((int)e.GetPosition(gMap1).X, (int)e.GetPosition(gMap1).Y);
 
 
-            if (RadioButton_Overlay.IsChecked == true && RadioButton_Overlay.IsChecked != null)
+            if (RadioButton_Overlay.IsChecked == true)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     // Unpinned: the image centre jumps to the cursor in screen pixels. Pinned: the
                     // click sets a new geographic anchor instead, and SetImageTransforms turns it
                     // back into pixels.
-                    if (Check_Pinned.IsChecked == false && Check_Pinned.IsChecked != null)
+                    if (Check_Pinned.IsChecked == false)
                         PositionTransform = new TranslateTransform(e.GetPosition(gMap1).X - ImageOnMap.ActualWidth / 2, e.GetPosition(gMap1).Y - ImageOnMap.ActualHeight / 2);
                     else
                         ImagePos = gMap1.FromLocalToLatLng((int)e.GetPosition(gMap1).X, (int)e.GetPosition(gMap1).Y);
@@ -126,7 +124,7 @@ namespace GMap_WPF_Test
         private void gMap1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
 
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
                 if (e.LeftButton == MouseButtonState.Released)
                 {
                     // Repeats the last MouseMove update on release, so the final line and distance
@@ -175,7 +173,7 @@ namespace GMap_WPF_Test
 
         private void gMap1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
             {
 
                 //左ボタンが押されているなら
@@ -186,11 +184,11 @@ namespace GMap_WPF_Test
                 }
             }
 
-            if (RadioButton_Overlay.IsChecked == true && RadioButton_Overlay.IsChecked != null)
+            if (RadioButton_Overlay.IsChecked == true)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    if (Check_Pinned.IsChecked == false && Check_Pinned.IsChecked != null)
+                    if (Check_Pinned.IsChecked == false)
                         PositionTransform = new TranslateTransform(e.GetPosition(gMap1).X - ImageOnMap.ActualWidth / 2, e.GetPosition(gMap1).Y - ImageOnMap.ActualHeight / 2);
                     else
                         ImagePos = gMap1.FromLocalToLatLng((int)e.GetPosition(gMap1).X, (int)e.GetPosition(gMap1).Y);
@@ -263,7 +261,7 @@ namespace GMap_WPF_Test
             }
             // StartPos/EndPos are stored as lat/lng, so the line can be redrawn in pixels after
             // any zoom, drag or resize.
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
                 SetDistanceLine();
         }
 
@@ -310,7 +308,7 @@ namespace GMap_WPF_Test
 
                 // 移動位置の調整
                
-                if (Check_Pinned.IsChecked == true && Check_Pinned.IsChecked != null)
+                if (Check_Pinned.IsChecked == true)
                     PositionTransform = new TranslateTransform(gMap1.FromLatLngToLocal(ImagePos).X + gMap1.Margin.Left - ImageOnMap.ActualWidth / 2, gMap1.FromLatLngToLocal(ImagePos).Y + gMap1.Margin.Top - ImageOnMap.ActualHeight / 2);
                 
 
@@ -409,7 +407,7 @@ namespace GMap_WPF_Test
         private void gMap1_OnMapDrag()
         {
             SetImageTransforms();
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
                 SetDistanceLine();
         }
 
@@ -509,7 +507,7 @@ namespace GMap_WPF_Test
 
             SetImageTransforms();
 
-            if (RadioButton_Distance.IsChecked == true && RadioButton_Distance.IsChecked != null)
+            if (RadioButton_Distance.IsChecked == true)
                 SetDistanceLine();
         }
     }
