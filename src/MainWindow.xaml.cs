@@ -44,8 +44,6 @@ namespace GMap_WPF_Test
             if (ci.EnglishName.Contains("Japan"))
             {
                 GMapProvider.Language = LanguageType.Japanese;
-                GMapProvider.Language = LanguageType.Japanese;
-                GMapProvider.Language = LanguageType.Japanese;
             }
 
             //// 地図プロバイダの設定
