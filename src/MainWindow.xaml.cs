@@ -139,10 +139,9 @@ namespace GMap_WPF_Test
 
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // (int) drops the fraction first, so the integer division "* 2 / 2" leaves the
-            // whole-number slider value. The magnification steps are powers of two from 2^-10 to
-            // 2^10.
-            SliderPosition = (int)Slider_Expand.Value * 2 / 2;
+            // (int) drops the fraction and leaves the whole-number slider value. The
+            // magnification steps are powers of two from 2^-10 to 2^10.
+            SliderPosition = (int)Slider_Expand.Value;
             // Setting the text raises Text_Expand_TextChanged, which parses it and reapplies the
             // transforms. The slider has no other path to the image.
             Text_Expand.Text = Math.Pow(2, SliderPosition).ToString();   // 拡大率を画像に反映
@@ -232,7 +231,7 @@ namespace GMap_WPF_Test
                 System.Windows.MessageBox.Show("数字を入力してください。");
                 // Restores the text box from the slider after bad input. The assignment fires
                 // TextChanged again, but this time with a parseable number.
-                SliderPosition = (int)Slider_Expand.Value * 2 / 2;
+                SliderPosition = (int)Slider_Expand.Value;
                 Text_Expand.Text = Math.Pow(2, SliderPosition).ToString();
             }
 
@@ -254,7 +253,7 @@ namespace GMap_WPF_Test
             else
             {
                 System.Windows.MessageBox.Show("数字を入力してください。");
-                SliderPosition = (int)Slider_Expand.Value * 2 / 2;
+                SliderPosition = (int)Slider_Expand.Value;
                 Text_Expand.Text = Math.Pow(2, SliderPosition).ToString();
             }
             // StartPos/EndPos are stored as lat/lng, so the line can be redrawn in pixels after
@@ -492,7 +491,7 @@ namespace GMap_WPF_Test
                 // Picture pixels per metre, taking the whole displayed height as ActualLength
                 // metres. For example, a height of 400 with length 2 gives 200 px/m, so a 300 px
                 // drag reads 1.500 m.
-                double px = (double)OriginalImage.Height / ActualLength;
+                double px = OriginalImage.Height / ActualLength;
                 DistanceLabel2.Content = "長さ：" + (Math.Sqrt(Math.Pow(StartPoint.X - EndPoint.X, 2) + Math.Pow(StartPoint.Y - EndPoint.Y, 2)) / px).ToString("N3") + "(m)";
 
 
