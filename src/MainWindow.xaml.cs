@@ -267,9 +267,9 @@ namespace GMap_WPF_Test
             if (OriginalImage == null)
                 return;
 
-            double Lenghth;
+            double ActualLength;
             
-            if (double.TryParse(Text_Expand.Text, out Magnitude) && double.TryParse(Text_ActualLength.Text, out Lenghth))
+            if (double.TryParse(Text_Expand.Text, out Magnitude) && double.TryParse(Text_ActualLength.Text, out ActualLength))
             {
                 // 変形用のグループを新規で作る
                 TF_Group = new TransformGroup();
@@ -286,18 +286,18 @@ namespace GMap_WPF_Test
                 // Screen pixels that cover one ground metre at the current zoom. This is the
                 // reciprocal of EarthLength.
                 double ImagePxCount = ActualImageWidth / EarthLength;
-                // Works out to ImageOnMap.ActualHeight / (Lenghth · Magnitude). The entered real
+                // Works out to ImageOnMap.ActualHeight / (ActualLength · Magnitude). The entered real
                 // length and the magnification together set how many metres the image's full
                 // height represents. Zero in either text box makes this zero, and the scale
                 // becomes infinite.
-                double Expand = OriginalImage.Height / ((Lenghth * Magnitude) * (OriginalImage.Height / ImageOnMap.ActualHeight));
+                double Expand = OriginalImage.Height / ((ActualLength * Magnitude) * (OriginalImage.Height / ImageOnMap.ActualHeight));
                 // Corrects for ImageOnMap being stretched to a fixed 200×200 box. The X scale is
                 // divided by this ratio so the picture keeps its own aspect ratio. For example, a
                 // 400×200 source gives 0.5 / 1, so X is scaled twice as much as Y.
-                double GRUF = ((OriginalImage.Height / OriginalImage.Width) / (ImageOnMap.ActualHeight / ImageOnMap.ActualWidth));
+                double AspectCorrection = ((OriginalImage.Height / OriginalImage.Width) / (ImageOnMap.ActualHeight / ImageOnMap.ActualWidth));
 
                 // 各変形に該当するインスタンスを作成
-                TF_Group.Children.Add(new ScaleTransform((ImagePxCount / (Expand * GRUF)), ImagePxCount / Expand));
+                TF_Group.Children.Add(new ScaleTransform((ImagePxCount / (Expand * AspectCorrection)), ImagePxCount / Expand));
                 // Scale comes first, then rotation, then translation. This order rotates the image
                 // after it is sized and before it is moved, around the 0.5/0.5 origin. Reordering
                 // the transforms would rotate around a shifted point.
