@@ -137,7 +137,7 @@ namespace GMap_WPF_Test
             DistanceLabel.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void Slider_Expand_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // (int) drops the fraction and leaves the whole-number slider value. The
             // magnification steps are powers of two from 2^-10 to 2^10.
@@ -414,7 +414,7 @@ namespace GMap_WPF_Test
             MapPanel1.Clip = new RectangleGeometry(new Rect(0, 0, e.NewSize.Width, e.NewSize.Height));
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Button_SaveImage_Click(object sender, RoutedEventArgs e)
         {
             SaveFileDialog dialog = new SaveFileDialog();
             dialog.FilterIndex = 1;
